@@ -5,7 +5,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using Microsoft.SqlServer.Management.Common;
 using Microsoft.SqlServer.Management.Smo;
 using System.Collections;
 
@@ -25,6 +24,11 @@ namespace NetFwTypeLib
         NET_FW_ACTION_BLOCK,
         NET_FW_ACTION_ALLOW,
         NET_FW_ACTION_MAX
+    }
+
+    public enum NET_FW_IP_PROTOCOL_
+    {
+        NET_FW_IP_PROTOCOL_ANY = 256
     }
 
     [ComImport]
