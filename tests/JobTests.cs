@@ -158,6 +158,18 @@ namespace CDInstallHelper.Tests
         }
 
         [Fact]
+        public void FindEditionRuntimeDemoSetsTheWorkspaceProperties()
+        {
+            Write("editions/ENERGY/Runtime/demo.wsp6", "[GENERAL]\r\nCDDEF3.0=7.60\r\n");
+
+            Helper.FindEditionRuntimeDemo(Handle, In("editions"), "ENERGY", "Runtime", "GENERAL", "CDDEF3.0");
+
+            Assert.Equal("7.60", Property("CDPROP_DEF30"));
+            Assert.Equal("demo.wsp6", Property("CDPROP_WSP6"));
+            Assert.Equal(In("editions/ENERGY/Runtime"), Property("CDPROP_RTPROJECTPATH"));
+        }
+
+        [Fact]
         public void FindEditionEditorDemoSetsTheProjectPath()
         {
             Write("editions/ENERGY/Editor/Plant/DB.INI", "");
@@ -165,6 +177,17 @@ namespace CDInstallHelper.Tests
             Helper.FindEditionEditorDemo(Handle, In("editions"), "ENERGY", "Editor");
 
             Assert.Equal(In("editions/ENERGY/Editor"), Property("CDPROP_SQLPROJECTPATH"));
+        }
+
+        [Fact]
+        public void GetCDPROPSReadsTheWorkspaceVersion()
+        {
+            Write("workspace/plant.wsp6", "[GENERAL]\nCDDEF3.0 = 8.00\n");
+
+            Helper.GetCDPROPS(Handle, In("workspace"), "GENERAL", "CDDEF3.0");
+
+            Assert.Equal("8.00", Property("CDPROP_DEF30"));
+            Assert.Equal("plant.wsp6", Property("CDPROP_WSP6"));
         }
 
         [Fact]
@@ -178,6 +201,16 @@ namespace CDInstallHelper.Tests
 
             Assert.Equal(new[] { "-UnregSrv", "-Service" }, ToolArguments("common64/Shared/Srv.exe"));
             Assert.Equal("Running", ServiceStatus("Srv"));
+        }
+
+        [Fact]
+        public void CheckDemoAndSetSerialNumberReplacesADemoSerial()
+        {
+            string ini = Write("project.ini", "[DEFAULT]\nSERIAL7=11.0400.22.33.44\n");
+
+            Helper.CheckDemoAndSetSerialNumber(Handle, ini + ";11.0000.22.33.45");
+
+            Assert.Equal(new[] { "[DEFAULT]", "SERIAL7=11.0000.22.33.45" }, File.ReadAllLines(ini));
         }
 
         [Fact]

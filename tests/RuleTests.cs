@@ -116,5 +116,33 @@ namespace CDInstallHelper.Tests
             Helper.FindEditionEditorDemo(Handle, In("editions"), "ENERGY", "Editor");
             Assert.Equal(In("editions/SUPERVISOR/Editor"), Property("CDPROP_SQLPROJECTPATH"));
         }
+
+        [Fact]
+        public void FindEditionRuntimeDemoFallsBackToSupervisorAndSetsASpaceForAnEmptyEntry()
+        {
+            Write("editions/SUPERVISOR/Runtime/demo.wsp6", "[GENERAL]\nCDDEF3.0=\n");
+
+            Helper.FindEditionRuntimeDemo(Handle, In("editions"), "ENERGY", "Runtime", "GENERAL", "CDDEF3.0");
+
+            Assert.Equal(" ", Property("CDPROP_DEF30"));
+            Assert.Equal(In("editions/SUPERVISOR/Runtime"), Property("CDPROP_RTPROJECTPATH"));
+        }
+
+        [Fact]
+        public void CheckDemoAndSetSerialNumberReplacesOnlyADemoOrMalformedSerial()
+        {
+            string demo = Write("demo.ini", "; project\n[PATHS]\nSERIAL7=keep\n[default]\nLANGUAGE=1031\n Serial7 = 1.0C00.2.3.4\n\n[OTHER]\nA=1\n");
+            string shortSerial = Write("short.ini", "[DEFAULT]\nSERIAL7=1.0000.2\n");
+            string licensed = Write("licensed.ini", "[DEFAULT]\nSERIAL7=1.0B00.2.3.4\n");
+
+            foreach (string ini in new[] { demo, shortSerial, licensed })
+            {
+                Helper.CheckDemoAndSetSerialNumber(Handle, ini + ";9.0000.8.7.6");
+            }
+
+            Assert.Equal(new[] { "; project", "[PATHS]", "SERIAL7=keep", "[default]", "LANGUAGE=1031", "SERIAL7=9.0000.8.7.6", "", "[OTHER]", "A=1" }, File.ReadAllLines(demo));
+            Assert.Equal(new[] { "[DEFAULT]", "SERIAL7=9.0000.8.7.6" }, File.ReadAllLines(shortSerial));
+            Assert.Equal(new[] { "[DEFAULT]", "SERIAL7=1.0B00.2.3.4" }, File.ReadAllLines(licensed));
+        }
     }
 }
