@@ -51,7 +51,6 @@ static int same_name(const char *start, const char *end, const char *name)
 static void find(const char *text, const char *section, const char *key, struct place *place)
 {
     const char *line = text;
-    int in_section = 0;
     memset(place, 0, sizeof *place);
     while (*line)
     {
@@ -68,11 +67,10 @@ static void find(const char *text, const char *section, const char *key, struct 
             const char *close = memchr(start, ']', end - start);
             if (place->section_end)
                 return;
-            in_section = close && same_name(start + 1, close, section);
-            if (in_section)
+            if (close && same_name(start + 1, close, section))
                 place->section_end = next;
         }
-        else if (in_section && start < end)
+        else if (place->section_end && start < end)
         {
             const char *equals = memchr(start, '=', end - start);
             place->section_end = next;

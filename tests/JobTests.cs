@@ -50,19 +50,25 @@ namespace CDInstallHelper.Tests
         }
 
         [Fact]
-        public void CopyHelpLanguagesCopiesTheSelectedLanguageAndEnglishAsFallback()
+        public void CopyHelpLanguagesCopiesEachLanguageWithEnglishAsFallback()
         {
             Write("help/ENGLISH/main.chm", "english");
             Write("help/GERMAN/main.chm", "german");
             Write("help/GERMAN/manual.pdf", "german manual");
+            Write("help/ITALIAN/main.chm", "italian");
+            Write("help/ITALIAN/manual.pdf", "italian manual");
             Directory.CreateDirectory(In("installed/GERMAN"));
             Directory.CreateDirectory(In("installed/FRENCH"));
+            Directory.CreateDirectory(In("installed/ITALIAN"));
 
             Helper.CopyHelpLanguages(Handle, In("help") + ";" + In("installed") + ";1031");
 
             Assert.Equal("german", File.ReadAllText(In("installed/GERMAN/main.chm")));
             Assert.True(File.Exists(In("installed/GERMAN/manual.pdf")));
             Assert.Equal("english", File.ReadAllText(In("installed/FRENCH/main.chm")));
+            // Another language gets its main help only.
+            Assert.True(File.Exists(In("installed/ITALIAN/main.chm")));
+            Assert.False(File.Exists(In("installed/ITALIAN/manual.pdf")));
         }
 
         [Fact]

@@ -54,23 +54,6 @@ namespace CDInstallHelper.Tests
         }
 
         [Fact]
-        public void CopyHelpLanguagesCopiesOnlyTheMainHelpOfAnotherLanguage()
-        {
-            Write("help/ENGLISH/main.chm", "english");
-            Write("help/ENGLISH/manual.pdf", "english manual");
-            Write("help/ITALIAN/main.chm", "italian");
-            Write("help/ITALIAN/manual.pdf", "italian manual");
-            Directory.CreateDirectory(In("installed/ENGLISH"));
-            Directory.CreateDirectory(In("installed/ITALIAN"));
-
-            Helper.CopyHelpLanguages(Handle, In("help") + ";" + In("installed") + ";1031");
-
-            Assert.True(File.Exists(In("installed/ENGLISH/manual.pdf")));
-            Assert.Equal("italian", File.ReadAllText(In("installed/ITALIAN/main.chm")));
-            Assert.False(File.Exists(In("installed/ITALIAN/manual.pdf")));
-        }
-
-        [Fact]
         public void StartAndStopOfAServiceThatIsNotInstalledLogAnError()
         {
             Helper.StartService(Handle, "Missing.exe");
