@@ -212,11 +212,11 @@ namespace CDInstallHelper.Tests
         [Fact]
         public void CheckDemoAndSetSerialNumberReplacesADemoSerial()
         {
-            string ini = Write("project.ini", "[DEFAULT]\nSERIAL7=11.0400.22.33.44\n");
+            string ini = Write("project.ini", "[PATHS]\nSERIAL7=keep\n[DEFAULT]\nLANGUAGE=1031\nSERIAL7=11.0400.22.33.44\n\n[OTHER]\nA=1\n");
 
             Helper.CheckDemoAndSetSerialNumber(Handle, ini + ";11.0000.22.33.45");
 
-            Assert.Equal(new[] { "[DEFAULT]", "SERIAL7=11.0000.22.33.45" }, File.ReadAllLines(ini));
+            Assert.Equal(new[] { "[PATHS]", "SERIAL7=keep", "[DEFAULT]", "LANGUAGE=1031", "SERIAL7=11.0000.22.33.45", "", "[OTHER]", "A=1" }, File.ReadAllLines(ini));
         }
 
         [Fact]

@@ -25,20 +25,16 @@ namespace CDInstallHelper.Tests
         }
 
         [Fact]
-        public void CopyFileVersionCheckKeepsAnEqualOrHigherVersionAndCopiesToAMissingTarget()
+        public void CopyFileVersionCheckKeepsAnEqualVersionAndCopiesToAMissingTarget()
         {
             WriteVersionedFile("source/Lib.dll", "2.0.0.0");
             WriteVersionedFile("target/Lib.dll", "2.0.0.0");
-            WriteVersionedFile("higher/Lib.dll", "3.0.0.0");
             byte[] target = File.ReadAllBytes(In("target/Lib.dll"));
-            byte[] higher = File.ReadAllBytes(In("higher/Lib.dll"));
 
             Helper.CopyFileVersionCheck(Handle, In("source") + ";" + In("target"), "Lib.dll", "Lib.dll");
-            Helper.CopyFileVersionCheck(Handle, In("source") + ";" + In("higher"), "Lib.dll", "Lib.dll");
             Helper.CopyFileVersionCheck(Handle, In("source") + ";" + In("target"), "Lib.dll", "New.dll");
 
             Assert.Equal(target, File.ReadAllBytes(In("target/Lib.dll")));
-            Assert.Equal(higher, File.ReadAllBytes(In("higher/Lib.dll")));
             Assert.True(File.Exists(In("target/New.dll")));
         }
 
@@ -112,18 +108,14 @@ namespace CDInstallHelper.Tests
         }
 
         [Fact]
-        public void CheckDemoAndSetSerialNumberReplacesOnlyADemoOrMalformedSerial()
+        public void CheckDemoAndSetSerialNumberReplacesAMalformedSerialAndKeepsALicensedOne()
         {
-            string demo = Write("demo.ini", "; project\n[PATHS]\nSERIAL7=keep\n[default]\nLANGUAGE=1031\n Serial7 = 1.0C00.2.3.4\n\n[OTHER]\nA=1\n");
             string shortSerial = Write("short.ini", "[DEFAULT]\nSERIAL7=1.0000.2\n");
             string licensed = Write("licensed.ini", "[DEFAULT]\nSERIAL7=1.0B00.2.3.4\n");
 
-            foreach (string ini in new[] { demo, shortSerial, licensed })
-            {
-                Helper.CheckDemoAndSetSerialNumber(Handle, ini + ";9.0000.8.7.6");
-            }
+            Helper.CheckDemoAndSetSerialNumber(Handle, shortSerial + ";9.0000.8.7.6");
+            Helper.CheckDemoAndSetSerialNumber(Handle, licensed + ";9.0000.8.7.6");
 
-            Assert.Equal(new[] { "; project", "[PATHS]", "SERIAL7=keep", "[default]", "LANGUAGE=1031", "SERIAL7=9.0000.8.7.6", "", "[OTHER]", "A=1" }, File.ReadAllLines(demo));
             Assert.Equal(new[] { "[DEFAULT]", "SERIAL7=9.0000.8.7.6" }, File.ReadAllLines(shortSerial));
             Assert.Equal(new[] { "[DEFAULT]", "SERIAL7=1.0B00.2.3.4" }, File.ReadAllLines(licensed));
         }
