@@ -45,9 +45,8 @@ namespace CDInstallHelper
             //Get File Version from service
             FileVersionInfo fileVersionService = FileVersionInfo.GetVersionInfo(Path.Combine(servicePath, serviceName));
             string fileDescription = fileVersionService.FileDescription;
-            // Only a description of exactly one space falls back to the file name. A null
-            // description would throw at this call, and an empty one is kept as it is.
-            if (fileDescription.Equals(" "))
+            // A missing, empty or blank description falls back to the file name.
+            if (string.IsNullOrWhiteSpace(fileDescription))
                 fileDescription = Path.GetFileNameWithoutExtension(fileVersionService.FileName);
 
             //Set Description Text
@@ -67,8 +66,7 @@ namespace CDInstallHelper
 
         public static void CopyDirectory(string sourceDirectory, string destDirectory, string fileExtention, bool searchAllSubDirectories)
         {
-            // Only null and missing-directory errors are caught here. IO and access errors
-            // propagate to the caller.
+            // Errors are logged, and the caller goes on.
             try
             {
                 
@@ -116,6 +114,10 @@ namespace CDInstallHelper
             }
 
             catch (DirectoryNotFoundException e)
+            {
+                MSIManagement.MessageStatus(MESSAGETYPE.ERROR, MethodBase.GetCurrentMethod().Name, e.Message);
+            }
+            catch (Exception e)
             {
                 MSIManagement.MessageStatus(MESSAGETYPE.ERROR, MethodBase.GetCurrentMethod().Name, e.Message);
             }
@@ -171,18 +173,20 @@ namespace CDInstallHelper
 
                 MSIManagement.MessageStatus(MESSAGETYPE.INFO, MethodBase.GetCurrentMethod().Name, processName);
 
-                // Only the first process whose name starts with processName is killed. The match
-                // is a prefix match, so "app" also matches "application", and further instances
-                // keep running.
+                // Every process whose name starts with processName is killed. The match is a
+                // prefix match, so "app" also matches "application".
+                bool killed = false;
                 foreach (Process clsProcess in Process.GetProcesses())
                 {
                     if (clsProcess.ProcessName.StartsWith(processName, StringComparison.OrdinalIgnoreCase))
                     {
                         clsProcess.Kill();
                         MSIManagement.MessageStatus(MESSAGETYPE.SUCCESS, MethodBase.GetCurrentMethod().Name, processName);
-                        return true;
+                        killed = true;
                     }
                 }
+                if (killed)
+                    return true;
 
                 //Prozess nicht gefunden, ist auch i.O.
                 MSIManagement.MessageStatus(MESSAGETYPE.INFO, MethodBase.GetCurrentMethod().Name, "Process not running!", processName);

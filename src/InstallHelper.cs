@@ -246,13 +246,14 @@ namespace CDInstallHelper
 		}
 
 		/// <summary>
-		/// Every name in the list is passed to the kill helper, one after another.
+		/// Every name in the list is passed to the kill helper, one after another. Empty entries,
+		/// for example from a trailing ';', are skipped, as an empty name would match every process.
 		/// </summary>
 		public void TerminateProcesses(int _msiHandle, string processesNamesSemicolonSeparated)
 		{
 			MSIManagement.SetMsiHandle(_msiHandle);
 
-			foreach(string item in processesNamesSemicolonSeparated.Split(new char[] { (char)';' }))
+			foreach(string item in processesNamesSemicolonSeparated.Split(new char[] { (char)';' }, StringSplitOptions.RemoveEmptyEntries))
 			{
 				FileManagement.FindAndKillProcess(item);
 			}
@@ -625,10 +626,9 @@ namespace CDInstallHelper
 
 			string[] parameters = sourcePathDestinationPathSemicolonSeparated.Split(new char[] { (char)';' });
 
-			// This return skips ReleaseMsiHandle, so the handle stays bound until the next Set
-			// call.
 			if (parameters.Count() != 2)
 			{
+				MSIManagement.ReleaseMsiHandle();
 				return;
 			}
 									
@@ -647,6 +647,7 @@ namespace CDInstallHelper
 
             if (parameters.Count() != 2)
             {
+                MSIManagement.ReleaseMsiHandle();
                 return;
             }
 
@@ -668,6 +669,7 @@ namespace CDInstallHelper
 			string[] parameters = zenon6PathSerialNumberSemicolonSeparated.Split(new char[] { (char)';' });
 			if (parameters.Count() != 2)
 			{
+				MSIManagement.ReleaseMsiHandle();
 				return;
 			}
 
@@ -683,11 +685,11 @@ namespace CDInstallHelper
 			string folderPath = "";
 			string regMSBuild = @"SOFTWARE\Microsoft\MSBuild\ToolsVersions\3.5\";
 
-			// regasm is looked up in the MSBuild 3.5 tools folder. The assembly path is not
-			// quoted, so a path containing spaces is split into several arguments.
+			// regasm is looked up in the MSBuild 3.5 tools folder. The assembly path is quoted,
+			// so a path containing spaces stays one argument.
 			RegistryManagement.GetRegistryKeyValue(regMSBuild, "MSBuildToolsPath", ref folderPath);
 
-			ServiceManagement.ExecuteCommandLine(folderPath, "regasm.exe", pathToAssembly + " /silent");
+			ServiceManagement.ExecuteCommandLine(folderPath, "regasm.exe", "\"" + pathToAssembly + "\" /silent");
 
 			MSIManagement.ReleaseMsiHandle();			
 		}

@@ -24,14 +24,15 @@ namespace CDInstallHelper
 		}
 
 		/// <summary>
-		/// The handle is disposed but the field is not reset, so later messages go to the disposed
-		/// object until the next Set call.
+		/// The handle is disposed and the field reset, so later messages are dropped until the
+		/// next Set call.
 		/// </summary>
 		public static void ReleaseMsiHandle()
 		{
 			if (msi != null)
 			{
 				msi.Dispose();
+				msi = null;
 			}
 		}
 
@@ -137,6 +138,7 @@ namespace CDInstallHelper
 			{
 				return false;
 			}
+			rkSub.Close();
 			return true;
 		}
 
@@ -151,12 +153,15 @@ namespace CDInstallHelper
 					pathToSubKey.Remove(pathToSubKey.LastIndexOf('\\'), pathToSubKey.Length - pathToSubKey.LastIndexOf('\\')),
 					true);
 
-				if (subKey.OpenSubKey(
+				RegistryKey leafKey = subKey.OpenSubKey(
 					pathToSubKey.Remove(0, pathToSubKey.LastIndexOf('\\') + 1),
-					true) != null)
+					true);
+				if (leafKey != null)
 				{
+					leafKey.Close();
 					subKey.DeleteSubKeyTree(pathToSubKey.Remove(0, pathToSubKey.LastIndexOf('\\') + 1));
 				}
+				subKey.Close();
 
 				MSIManagement.MessageStatus(MESSAGETYPE.SUCCESS, MethodBase.GetCurrentMethod().Name, pathToSubKey);
 				return true;
@@ -180,6 +185,7 @@ namespace CDInstallHelper
 				if (pathToKey != null)
 				{
 					value = (string)rkSub.GetValue(keyValue);
+					rkSub.Close();
 				}
 
 				MSIManagement.MessageStatus(MESSAGETYPE.INFO, MethodBase.GetCurrentMethod().Name, value);

@@ -64,7 +64,7 @@ namespace CDInstallHelper
                     // again afterwards so the final check reads the live state.
                     serviceController.Refresh();
                     // WaitForStatus throws System.ServiceProcess.TimeoutException after 10
-                    // seconds, which the InvalidOperationException handler does not catch.
+                    // seconds, which is logged as an error below.
                     serviceController.WaitForStatus(ServiceControllerStatus.Stopped, new TimeSpan(0, 0, 10));
                     serviceController.Refresh();
 
@@ -87,6 +87,11 @@ namespace CDInstallHelper
                 MSIManagement.MessageStatus(MESSAGETYPE.ERROR, MethodBase.GetCurrentMethod().Name,serviceName);
                 return false;
             }
+            catch (System.ServiceProcess.TimeoutException)
+            {
+                MSIManagement.MessageStatus(MESSAGETYPE.ERROR, MethodBase.GetCurrentMethod().Name, serviceName);
+                return false;
+            }
         }
 
 
@@ -105,7 +110,7 @@ namespace CDInstallHelper
                         serviceController.Start();
                         serviceController.Refresh();
                         // Same 10 second limit as StopService; a slow service that times out
-                        // escapes as TimeoutException.
+                        // is logged as an error.
                         serviceController.WaitForStatus(ServiceControllerStatus.Running, new TimeSpan(0, 0, 10));
                         serviceController.Refresh();
 
@@ -127,12 +132,17 @@ namespace CDInstallHelper
                 MSIManagement.MessageStatus(MESSAGETYPE.ERROR, MethodBase.GetCurrentMethod().Name, serviceName);
                 return false;
             }
+            catch (System.ServiceProcess.TimeoutException)
+            {
+                MSIManagement.MessageStatus(MESSAGETYPE.ERROR, MethodBase.GetCurrentMethod().Name, serviceName);
+                return false;
+            }
         }
 
 
         /// <summary>
         /// Runs servicePath\serviceName with the given switch and waits for it to exit; true means
-        /// only that it launched and finished, since the exit code is never checked.
+        /// that it launched and finished with exit code 0.
         /// </summary>
         public static bool ExecuteCommandLine(string servicePath, string serviceName, string commandLineArgument)
         {
@@ -142,8 +152,8 @@ namespace CDInstallHelper
                 processInfo.FileName = Path.Combine(servicePath,serviceName);
 
                 processInfo.Arguments = commandLineArgument;
-                // Standard error is redirected but never read, so a child writing a lot to it
-                // could block before exit.
+                // Standard error is redirected and read to its end before the wait, so a child
+                // writing a lot to it cannot block before exit.
                 processInfo.RedirectStandardError = true;
                 processInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 processInfo.CreateNoWindow = true;
@@ -152,9 +162,12 @@ namespace CDInstallHelper
                 processInfo.UseShellExecute = false;
 
                 Process process = Process.Start(processInfo);
+                process.StandardError.ReadToEnd();
                 process.WaitForExit();
-                MSIManagement.MessageStatus(MESSAGETYPE.SUCCESS, MethodBase.GetCurrentMethod().Name, processInfo.FileName + " " + processInfo.Arguments);
-                return true;
+                bool succeeded = process.ExitCode == 0;
+                process.Close();
+                MSIManagement.MessageStatus(succeeded ? MESSAGETYPE.SUCCESS : MESSAGETYPE.ERROR, MethodBase.GetCurrentMethod().Name, processInfo.FileName + " " + processInfo.Arguments);
+                return succeeded;
             }
             catch
             {

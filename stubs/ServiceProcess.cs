@@ -19,6 +19,13 @@ namespace System.ServiceProcess
         Paused = 7
     }
 
+    public class TimeoutException : SystemException
+    {
+        public TimeoutException(string message) : base(message)
+        {
+        }
+    }
+
     public class ServiceController
     {
         public ServiceController(string name)

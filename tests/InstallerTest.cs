@@ -58,12 +58,12 @@ namespace CDInstallHelper.Tests
         }
 
         /// <summary>
-        /// A tool that records its arguments in its own name plus ".args" and, called with
-        /// -Service or -UnregSrv, registers or unregisters itself in the service table.
+        /// A tool that records its arguments, separated by '|', in its own name plus ".args" and,
+        /// called with -Service or -UnregSrv, registers or unregisters itself in the service table.
         /// </summary>
         protected string WriteTool(string relativePath)
         {
-            string path = Write(relativePath, "#!/bin/sh\necho \"$@\" >> \"$0.args\"\nname=$(basename \"$0\")\ncase \"$1\" in\n"
+            string path = Write(relativePath, "#!/bin/sh\nIFS='|'\necho \"$*\" >> \"$0.args\"\nname=$(basename \"$0\")\ncase \"$1\" in\n"
                 + "-Service) echo Stopped > \"$SERVICES_DIR/${name%.*}\" ;;\n-UnregSrv) rm -f \"$SERVICES_DIR/${name%.*}\" ;;\nesac\n");
             Process.Start("chmod", "+x " + path).WaitForExit();
             return path;

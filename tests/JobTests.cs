@@ -60,8 +60,13 @@ namespace CDInstallHelper.Tests
             Directory.CreateDirectory(In("installed/GERMAN"));
             Directory.CreateDirectory(In("installed/FRENCH"));
             Directory.CreateDirectory(In("installed/ITALIAN"));
+            Write("installed/RUSSIAN/main.chm", "in use");
 
-            Helper.CopyHelpLanguages(Handle, In("help") + ";" + In("installed") + ";1031");
+            // A help file in use is logged, and the other languages are copied all the same.
+            using (new FileStream(In("installed/RUSSIAN/main.chm"), FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                Helper.CopyHelpLanguages(Handle, In("help") + ";" + In("installed") + ";1031");
+            }
 
             Assert.Equal("german", File.ReadAllText(In("installed/GERMAN/main.chm")));
             Assert.True(File.Exists(In("installed/GERMAN/manual.pdf")));
@@ -69,6 +74,7 @@ namespace CDInstallHelper.Tests
             // Another language gets its main help only.
             Assert.True(File.Exists(In("installed/ITALIAN/main.chm")));
             Assert.False(File.Exists(In("installed/ITALIAN/manual.pdf")));
+            Assert.Contains("ERROR: CopyDirectory", Log);
         }
 
         [Fact]
@@ -98,7 +104,7 @@ namespace CDInstallHelper.Tests
 
             Helper.ExecuteCommandLine(Handle, In("tools"), "tool.exe", "-a b");
 
-            Assert.Equal(new[] { "-a b" }, ToolArguments("tools/tool.exe"));
+            Assert.Equal(new[] { "-a|b" }, ToolArguments("tools/tool.exe"));
         }
 
         [Fact]
@@ -111,7 +117,7 @@ namespace CDInstallHelper.Tests
 
             Helper.ExecuteVSTASetup(Handle);
             // The setup names its host; a key left for that host goes before the next setup.
-            string hostKey = @"SOFTWARE\Microsoft\VSTAHost\" + ToolArguments("vsta/vsta.exe")[0].Split(' ')[1] + @"\9.0";
+            string hostKey = @"SOFTWARE\Microsoft\VSTAHost\" + ToolArguments("vsta/vsta.exe")[0].Split('|')[1] + @"\9.0";
             Registry.LocalMachine.CreateSubKey(hostKey).Close();
             Helper.ExecuteVSTASetup(Handle);
 
@@ -225,9 +231,9 @@ namespace CDInstallHelper.Tests
             WriteTool("msbuild/regasm.exe");
             SetRegistryValue(@"SOFTWARE\Microsoft\MSBuild\ToolsVersions\3.5\", "MSBuildToolsPath", In("msbuild"));
 
-            Helper.RegisterAssemblySilent(Handle, "/opt/app/Addin.dll");
+            Helper.RegisterAssemblySilent(Handle, "/opt/my app/Addin.dll");
 
-            Assert.Equal(new[] { "/opt/app/Addin.dll /silent" }, ToolArguments("msbuild/regasm.exe"));
+            Assert.Equal(new[] { "/opt/my app/Addin.dll|/silent" }, ToolArguments("msbuild/regasm.exe"));
         }
     }
 }

@@ -34,6 +34,7 @@ namespace NetFwTypeLib
     [ComImport]
     [Guid("9C4C6277-5027-441E-AFAE-CA1F542DA009")]
     [TypeLibType(4304)]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface INetFwRules : IEnumerable
     {
         [DispId(2)]
@@ -61,6 +62,7 @@ namespace NetFwTypeLib
     [DefaultMember("Name")]
     [Guid("98325047-C671-4174-8D81-DEFCD3F03186")]
     [TypeLibType(4304)]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface INetFwPolicy2
     {
         /// <summary>
@@ -82,6 +84,7 @@ namespace NetFwTypeLib
     [DefaultMember("Name")]
     [Guid("AF230D27-BABA-4E42-ACED-F524F22CFCE2")]
     [TypeLibType(4304)]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface INetFwRule
     {
         /// <summary>
