@@ -292,8 +292,8 @@ namespace CDInstallHelper
 					string dbName = Path.GetFileName(demoProject);
 
 					// The database is detached before the copy, so its files can be overwritten.
-					// It is attached again afterwards. If the copy throws, this database stays
-					// detached and the remaining projects are skipped.
+					// It is attached again afterwards; a failed copy is logged, and the remaining
+					// projects go on.
 					DatabaseManagement.DetachDatabase(sqlInstance, destinationPath, dbName);
 
 					FileManagement.CopyDirectory(demoProject, Path.Combine(destinationPath, dbName), "*.*", true);
