@@ -35,7 +35,7 @@ namespace CDInstallHelper
 
 			// The split keeps empty fields. For example, "C:\a;" gives the target "", which still
 			// passes the count check.
-			string[] sourceTarget = sourceTargetSemicolonSeparated.Split(new char[] { (char)';' });
+			string[] sourceTarget = sourceTargetSemicolonSeparated.Split(new char[] { ';' });
 			if (sourceTarget.Count() >= 2)
 			{
                 FileManagement.CopyDirectory(sourceTarget[0], sourceTarget[1], filePattern, searchSubdirectories);
@@ -119,7 +119,7 @@ namespace CDInstallHelper
 		{
 			MSIManagement.SetMsiHandle(_msiHandle);
 
-			foreach(string item in serviceNamesSemicolonSeparated.Split(new char[] { (char)';' }))
+			foreach(string item in serviceNamesSemicolonSeparated.Split(new char[] { ';' }))
 			{
 				ServiceManagement.RegisterAndAddToFirewallService(path, item, false);
 			}
@@ -202,7 +202,7 @@ namespace CDInstallHelper
 
 			string helpFileName = "main.chm";
 
-			string[] parameters = sourcePath_targetPath_selectedLanguage_helpFileName.Split(new char[] { (char)';' });
+			string[] parameters = sourcePath_targetPath_selectedLanguage_helpFileName.Split(new char[] { ';' });
 			string sourcePath = parameters[0];
 			string targetPath = parameters[1];
 			int language = Convert.ToInt32(parameters[2]);
@@ -253,7 +253,7 @@ namespace CDInstallHelper
 		{
 			MSIManagement.SetMsiHandle(_msiHandle);
 
-			foreach(string item in processesNamesSemicolonSeparated.Split(new char[] { (char)';' }, StringSplitOptions.RemoveEmptyEntries))
+			foreach(string item in processesNamesSemicolonSeparated.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
 			{
 				FileManagement.FindAndKillProcess(item);
 			}
@@ -269,7 +269,7 @@ namespace CDInstallHelper
 		{
 			MSIManagement.SetMsiHandle(_msiHandle);
 
-			string[] parameters = sqlInstanceSourcePathDestinationPathSemicolonSeparated.Split(new char[] { (char)';' });
+			string[] parameters = sqlInstanceSourcePathDestinationPathSemicolonSeparated.Split(new char[] { ';' });
 
 			try
 			{
@@ -318,7 +318,7 @@ namespace CDInstallHelper
 		{
 			MSIManagement.SetMsiHandle(_msiHandle);
 
-			string[] parameters = sourcePathDestinationPathSemicolonSeparated.Split(new char[] { (char)';' });
+			string[] parameters = sourcePathDestinationPathSemicolonSeparated.Split(new char[] { ';' });
 
 			try
 			{
@@ -356,7 +356,7 @@ namespace CDInstallHelper
 		{
 			MSIManagement.SetMsiHandle(_msiHandle);
 
-			string[] parameters = sqlInstanceEditionSourcePathDestinationPathEditionSemicolonSeparated.Split(new char[] { (char)';' });
+			string[] parameters = sqlInstanceEditionSourcePathDestinationPathEditionSemicolonSeparated.Split(new char[] { ';' });
 
 			try
 			{
@@ -406,7 +406,7 @@ namespace CDInstallHelper
 		{
 			MSIManagement.SetMsiHandle(_msiHandle);
 
-			string[] parameters = editionSourcePathDestinationPathSemicolonSeparated.Split(new char[] { (char)';' });
+			string[] parameters = editionSourcePathDestinationPathSemicolonSeparated.Split(new char[] { ';' });
 
 			try
 			{
@@ -598,7 +598,7 @@ namespace CDInstallHelper
         {
             MSIManagement.SetMsiHandle(_msiHandle);
 
-            string[] sourePathDestinationPartly = sourePathPartlyDestinationPathSemicolonSeparated.Split(new char[] { (char)';' });
+            string[] sourePathDestinationPartly = sourePathPartlyDestinationPathSemicolonSeparated.Split(new char[] { ';' });
             if (sourePathDestinationPartly.Count() >= 2)
             {
                 if (isService)
@@ -624,7 +624,7 @@ namespace CDInstallHelper
 		{
 			MSIManagement.SetMsiHandle(_msiHandle);
 
-			string[] parameters = sourcePathDestinationPathSemicolonSeparated.Split(new char[] { (char)';' });
+			string[] parameters = sourcePathDestinationPathSemicolonSeparated.Split(new char[] { ';' });
 
 			if (parameters.Count() != 2)
 			{
@@ -643,7 +643,7 @@ namespace CDInstallHelper
         {
             MSIManagement.SetMsiHandle(_msiHandle);
 
-            string[] parameters = sourcePathDestinationPathSemicolonSeparated.Split(new char[] { (char)';' });
+            string[] parameters = sourcePathDestinationPathSemicolonSeparated.Split(new char[] { ';' });
 
             if (parameters.Count() != 2)
             {
@@ -666,7 +666,7 @@ namespace CDInstallHelper
 		{
 			MSIManagement.SetMsiHandle(_msiHandle);
 
-			string[] parameters = zenon6PathSerialNumberSemicolonSeparated.Split(new char[] { (char)';' });
+			string[] parameters = zenon6PathSerialNumberSemicolonSeparated.Split(new char[] { ';' });
 			if (parameters.Count() != 2)
 			{
 				MSIManagement.ReleaseMsiHandle();
