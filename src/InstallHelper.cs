@@ -275,8 +275,7 @@ namespace CDInstallHelper
 			{
 				string sqlInstance, sourcePath, destinationPath;
 
-				var cnt = parameters.Count();
-				if (!cnt.Equals(3))
+				if (parameters.Count() != 3)
 				{
 					MSIManagement.MessageStatus(MESSAGETYPE.ERROR, MethodBase.GetCurrentMethod().Name , "Missing parameter or too many parameters");
 					return;
@@ -322,8 +321,7 @@ namespace CDInstallHelper
 
 			try
 			{
-				var cnt = parameters.Count();
-				if (!cnt.Equals(2))
+				if (parameters.Count() != 2)
 				{
 					return;
 				}
@@ -362,8 +360,7 @@ namespace CDInstallHelper
 			{
 				string sqlInstance, sourcePath, destinationPath;
 
-				var cnt = parameters.Count();
-				if (!cnt.Equals(3))
+				if (parameters.Count() != 3)
 				{
 					MSIManagement.MessageStatus(MESSAGETYPE.ERROR, MethodBase.GetCurrentMethod().Name, "Missing parameter or too many parameters");
 					return;
@@ -410,8 +407,7 @@ namespace CDInstallHelper
 
 			try
 			{
-				var cnt = parameters.Count();
-				if (!cnt.Equals(2))
+				if (parameters.Count() != 2)
 				{
 					MSIManagement.MessageStatus(MESSAGETYPE.ERROR, MethodBase.GetCurrentMethod().Name, "Missing parameter or too many parameters");
 					return;
