@@ -213,32 +213,32 @@ namespace CDInstallHelper
 
 			// The language folders are taken from the target, not the source. Each existing target
 			// language then gets either its own help or the English help.
-			var srcLangList = Directory.GetDirectories(targetPath);
+			var targetLangList = Directory.GetDirectories(targetPath);
 
-			foreach (var srcLang in srcLangList)
+			foreach (var targetLang in targetLangList)
 			{
-				DirectoryInfo srcLangDirInfo = new DirectoryInfo(srcLang);
+				DirectoryInfo targetLangDirInfo = new DirectoryInfo(targetLang);
 
-				if (File.Exists(Path.Combine(Path.Combine(sourcePath, srcLangDirInfo.Name), helpFileName)))
+				if (File.Exists(Path.Combine(Path.Combine(sourcePath, targetLangDirInfo.Name), helpFileName)))
 				{
 					// English and the selected language are copied with the true flag. Any other
 					// language present in the source is copied with false.
-					if (srcLangDirInfo.Name.Equals(Enum.GetName(typeof(LANGUAGE), LANGUAGE.ENGLISH)) ||	//Immer Englisch
-						srcLangDirInfo.Name.Equals(Enum.GetName(typeof(LANGUAGE), language)))			//Landessprache
+					if (targetLangDirInfo.Name.Equals(Enum.GetName(typeof(LANGUAGE), LANGUAGE.ENGLISH)) ||	//Immer Englisch
+						targetLangDirInfo.Name.Equals(Enum.GetName(typeof(LANGUAGE), language)))			//Landessprache
 					{
 
-						FileManagement.CopyHelpFiles(sourcePath, targetPath, srcLangDirInfo.Name, true);
+						FileManagement.CopyHelpFiles(sourcePath, targetPath, targetLangDirInfo.Name, true);
 					}
 					else
 					{
-						FileManagement.CopyHelpFiles(sourcePath, targetPath, srcLangDirInfo.Name, false);
+						FileManagement.CopyHelpFiles(sourcePath, targetPath, targetLangDirInfo.Name, false);
 					}
 				}
 				else	//English als Fallback
 				{
 					// When a language has no help file in the source, the English folder is copied
 					// into that language's target folder.
-					FileManagement.CopyHelpFiles(Path.Combine(sourcePath, Enum.GetName(typeof(LANGUAGE), LANGUAGE.ENGLISH)), Path.Combine(targetPath, srcLangDirInfo.Name), "", false);
+					FileManagement.CopyHelpFiles(Path.Combine(sourcePath, Enum.GetName(typeof(LANGUAGE), LANGUAGE.ENGLISH)), Path.Combine(targetPath, targetLangDirInfo.Name), "", false);
 				}
 			}
 
