@@ -89,21 +89,21 @@ namespace CDInstallHelper
                 // Target paths are found by plain text replacement of sourceDirectory. The
                 // replacement is case-sensitive and hits every occurrence, so sourceDirectory must
                 // match the spelling that DirectoryInfo returns.
-                foreach (FileInfo files in source.GetFiles(fileExtention, searchOption))
+                foreach (FileInfo file in source.GetFiles(fileExtention, searchOption))
                 {
                     //Create Directory if not exists
-                    if (!Directory.Exists(files.DirectoryName.Replace(sourceDirectory, destDirectory)))
-                        Directory.CreateDirectory(files.DirectoryName.Replace(sourceDirectory, destDirectory));
+                    if (!Directory.Exists(file.DirectoryName.Replace(sourceDirectory, destDirectory)))
+                        Directory.CreateDirectory(file.DirectoryName.Replace(sourceDirectory, destDirectory));
 
                     //Set Permissions
-                    if (File.Exists(files.FullName.Replace(sourceDirectory, destDirectory)))
-                        File.SetAttributes(files.FullName.Replace(sourceDirectory, destDirectory), FileAttributes.Normal);
+                    if (File.Exists(file.FullName.Replace(sourceDirectory, destDirectory)))
+                        File.SetAttributes(file.FullName.Replace(sourceDirectory, destDirectory), FileAttributes.Normal);
 
                     //Copy File
-                    File.Copy(files.FullName, files.FullName.Replace(sourceDirectory, destDirectory), true);
+                    File.Copy(file.FullName, file.FullName.Replace(sourceDirectory, destDirectory), true);
 
                     //Set Permissions
-                    File.SetAttributes(files.FullName.Replace(sourceDirectory, destDirectory), FileAttributes.Normal);
+                    File.SetAttributes(file.FullName.Replace(sourceDirectory, destDirectory), FileAttributes.Normal);
                 }
 
                 MSIManagement.MessageStatus(MESSAGETYPE.SUCCESS, MethodBase.GetCurrentMethod().Name, source + " -> " + dest);
@@ -137,15 +137,15 @@ namespace CDInstallHelper
                 if (deleteDirectory == null)
                     throw new ArgumentNullException(deleteDirectory);
 
-                DirectoryInfo deleteString = new DirectoryInfo(deleteDirectory);
+                DirectoryInfo deleteDirectoryInfo = new DirectoryInfo(deleteDirectory);
                 // A missing directory is turned into an error message instead of being treated as
                 // already removed.
-                if (!deleteString.Exists)
-                    throw new DirectoryNotFoundException(deleteString.FullName);
+                if (!deleteDirectoryInfo.Exists)
+                    throw new DirectoryNotFoundException(deleteDirectoryInfo.FullName);
                 // When deleteAllSubDirectories is false, a non-empty directory throws. This is
                 // reported by the general catch.
-                deleteString.Delete(deleteAllSubDirectories);
-                MSIManagement.MessageStatus(MESSAGETYPE.SUCCESS, MethodBase.GetCurrentMethod().Name, deleteString.FullName);
+                deleteDirectoryInfo.Delete(deleteAllSubDirectories);
+                MSIManagement.MessageStatus(MESSAGETYPE.SUCCESS, MethodBase.GetCurrentMethod().Name, deleteDirectoryInfo.FullName);
             }
             catch (ArgumentNullException e)
             {
