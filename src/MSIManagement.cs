@@ -174,7 +174,7 @@ namespace CDInstallHelper
 		}
 
 		// Read registry key
-		public static int GetRegistryKeyValue(string pathToKey, string keyValue, ref string value)
+		public static int GetRegistryKeyValue(string pathToKey, string valueName, ref string value)
 		{
 			try
 			{
@@ -184,7 +184,7 @@ namespace CDInstallHelper
 				// NullReferenceException, which is logged and returns -1.
 				if (pathToKey != null)
 				{
-					value = (string)rkSub.GetValue(keyValue);
+					value = (string)rkSub.GetValue(valueName);
 					rkSub.Close();
 				}
 
@@ -193,7 +193,7 @@ namespace CDInstallHelper
 			}
 			catch (Exception ex)
 			{
-				MSIManagement.MessageStatus(MESSAGETYPE.ERROR, MethodBase.GetCurrentMethod().Name, keyValue, ex.Message);
+				MSIManagement.MessageStatus(MESSAGETYPE.ERROR, MethodBase.GetCurrentMethod().Name, valueName, ex.Message);
 				return -1;
 			}
 		}
